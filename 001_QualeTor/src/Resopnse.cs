@@ -1,0 +1,9 @@
+using Fiddler;
+
+namespace QualeTor
+{
+    class Resopnse
+    {
+        
+    }
+}
