@@ -23,7 +23,7 @@ namespace QualeTor {
 					//备份原图
 					PreviewPath = string.Format("{0}\\{1}.source{2}", Path.GetDirectoryName(SavePath), Path.GetFileNameWithoutExtension(SavePath), Path.GetExtension(SavePath));
 					if (SavePath == string.Empty) return;
-					img = System.Drawing.Image.FromFile(SavePath);
+					img = System.Drawing.Image.FromStream(new MemoryStream(File.ReadAllBytes(SavePath)));
 				} catch (Exception err) {
 					Report.AddImageErrorData(oSession.fullUrl, SavePath, err.Message, "");
 					return;
@@ -54,6 +54,7 @@ namespace QualeTor {
 					img.Dispose();
 					File.Copy(SavePath, PreviewPath, true);
 					cmd = string.Format(@"cd {0}\scripts{3} jpegtran  -copy none -optimize -perfect {1} {2}", m_path, SavePath, SavePath, Environment.NewLine);
+					RunCmd(cmd);
 					Report.AddImageData(oSession.fullUrl, PreviewPath, SavePath, "", "", "jpegtran");
 				} else {
 					img.Dispose();

@@ -47,7 +47,7 @@ namespace QualeTor
         /// <summary>
         /// 自动格式化
         /// </summary>
-        private static bool m_isAutoFormat = true;
+        private static bool m_isAutoFormat = false;
         public static bool IsAutoFormat { get { return m_isAutoFormat; } set { m_isAutoFormat = value; } }
 
         /// <summary>
@@ -65,7 +65,7 @@ namespace QualeTor
         /// ==text/javascript:.js,.json
         /// ==application/x-javascript:.js
         /// </summary>
-        private static readonly string m_TextType = "text/plain|text/html|text/css|text/javascrip|application/x-javascript|application/json";
+        private static readonly string m_TextType = "text/plain|text/html|text/css|text/javascript|application/x-javascript|application/json";
         internal static string ChangeUrlToPath(string url)
         {
             Regex RegexUrl = new Regex("[^#?]*");
@@ -698,6 +698,7 @@ namespace QualeTor
                     oSession[FLAG_FIDDLER_HIDE] = Boolean.TrueString;                    
                 }
             }
+            doFormatJS(oSession);
             #endregion
         }
 

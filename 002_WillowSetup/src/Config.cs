@@ -223,7 +223,7 @@ namespace WillowSetup
                         extension = Path.GetExtension(fileName).ToLower();
 
                         if ((extension == ".exe" && Path.GetFileName(fileName).ToLower() != "WillowSetup.exe".ToLower())
-                            || extension == ".dll" || extension == ".xml")
+                            || extension == ".dll" || extension == ".xml" || extension == ".js")
                         {
                             File.Copy(fileName, destDirName + Path.GetFileName(fileName), overwrite);
                         }
