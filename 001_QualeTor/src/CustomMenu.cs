@@ -194,7 +194,7 @@ namespace QualeTor {
             try {
                 KeyControl.HandleMenuDown(item.Tag.ToString());
             } catch (Exception err) {
-                LorroRio.HandlerErr(err);
+                YUExceptionHandler.HandlerErr(err);
             }
 
         }

@@ -285,6 +285,7 @@ namespace QualeTor
                 lines.Add(new HostData(r).ToString());
             txtHosts.Name = "Hosts";
             txtHosts.Multiline = true;
+            txtHosts.AcceptsReturn = true;
             txtHosts.ScrollBars = ScrollBars.Both;
             txtHosts.WordWrap = false;
             txtHosts.Text = string.Join(Environment.NewLine, lines.ToArray());

@@ -95,9 +95,16 @@ namespace WillowSetup
             Process[] plist = System.Diagnostics.Process.GetProcesses();
             foreach (Process p in plist)
             {
-                if (p.ProcessName.ToLower() + ".exe" == name.ToLower())
+                try
                 {
-                    return true;
+                    if (p.ProcessName.ToLower() + ".exe" == name.ToLower())
+                    {
+                        return true;
+                    }
+                }
+                catch (InvalidOperationException)
+                {
+                    // the process ended after the list was taken
                 }
             }
 

@@ -73,6 +73,8 @@ namespace Fiddler
                     oFlags.Remove(flag);
                 else
                     oFlags[flag] = value;
+                if (m_Item != null)
+                    FiddlerApplication.UI.lvSessions.ShowSession(this);// 列表中的行随标记刷新
             }
         }
         #endregion
@@ -125,6 +127,7 @@ namespace Fiddler
         // 文件以 "HTTP/" 开头时是完整的响应（状态行、头、空行、体），否则只是响应体
         public bool LoadResponseFromFile(string path)
         {
+            path = Path.GetFullPath(path);// 相对路径按当前目录；Mono 只对完整路径转换反斜杠
             if (!File.Exists(path))
             {
                 return false;

@@ -1,6 +1,7 @@
 // Stand-in for Fiddler (a web debugging proxy host program, not available): the helpers that
 // extensions call on host and port strings and on response bodies.
 using System;
+using System.Linq;
 using System.Text;
 
 namespace Fiddler
@@ -52,24 +53,12 @@ namespace Fiddler
             foreach (Encoding bom in new Encoding[] { Encoding.UTF8, Encoding.Unicode, Encoding.BigEndianUnicode })
             {
                 byte[] preamble = bom.GetPreamble();
-                if (StartsWith(data, preamble))
+                if (data.Take(preamble.Length).SequenceEqual(preamble))
                 {
                     return bom.GetString(data, preamble.Length, data.Length - preamble.Length);
                 }
             }
             return encoding.GetString(data);
-        }
-
-        private static bool StartsWith(byte[] data, byte[] prefix)
-        {
-            if (data.Length < prefix.Length)
-                return false;
-            for (int i = 0; i < prefix.Length; i++)
-            {
-                if (data[i] != prefix[i])
-                    return false;
-            }
-            return true;
         }
     }
 }
