@@ -29,7 +29,7 @@ namespace Tests
         [Fact]
         public void ContextMenuFormatsSelectedSessions()
         {
-            Session js = TestHost.Run("GET", "http://fmt.example/a.js", 200, "application/javascript", MinJS);
+            Session js = TestHost.Run("GET", "http://fmt.example/a.js", 200, "text/plain", MinJS);
             Session css = TestHost.Run("GET", "http://fmt.example/a.css", 200, "text/css", ".a{color:red}");
             Session html = TestHost.Run("GET", "http://fmt.example/a.html", 200, "text/html", "<div><p>hi</p></div>");
             Session gone = TestHost.Run("GET", "http://fmt.example/b.js", 404, "application/javascript", MinJS);
@@ -53,16 +53,15 @@ namespace Tests
         [Fact]
         public void RulesFormatterTogglesAutoFormatOnTheResponsePath()
         {
-            Session before = TestHost.Run("GET", "http://fmt.example/c.js", 200, "text/javascript", MinJS);
             MenuItem toggle = Item(FiddlerApplication.UI.mnuRules, "Formatter");
-            toggle.PerformClick();
+            Assert.True(toggle.Checked);
             Session on = TestHost.Run("GET", "http://fmt.example/d.js", 200, "application/ecmascript; charset=utf-8", MinJS);
             Session css = TestHost.Run("GET", "http://fmt.example/d.css", 200, "text/css", ".a{color:red}");
             toggle.PerformClick();
             Session off = TestHost.Run("GET", "http://fmt.example/e.js", 200, "text/javascript", MinJS);
+            toggle.PerformClick();
 
-            Assert.False(SessionControl.IsAutoFormat);
-            Assert.Equal(MinJS, Body(before));
+            Assert.True(SessionControl.IsAutoFormat);
             Assert.Equal(PrettyJS, Body(on));
             Assert.Equal(".a{color:red}", Body(css));
             Assert.Equal(MinJS, Body(off));

@@ -36,6 +36,8 @@ namespace Tests
                         Host.Prepare(Folder);
                         m_Willow = new Willow();
                         Host.AddExtension(m_Willow);
+                        // A tray icon left at the end hangs the runner's unload, as the host's unload would take it away.
+                        AppDomain.CurrentDomain.DomainUnload += delegate { Notify.HideNotifyIcon(); };
                     }
                     return m_Willow;
                 }

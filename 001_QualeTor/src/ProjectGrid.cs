@@ -144,8 +144,8 @@ namespace QualeTor
             try
             {
                 KeyControl.HandleKeyDown(e);
-                // Space 已由 KeyControl 切换 Enabled, 不再交给表格 (否则勾选框再切换一次, 或进入编辑)
-                if (e.KeyCode == Keys.Space)
+                // Space 与 Ctrl+键 已由 KeyControl 处理, 不再交给表格 (否则勾选框再切换一次, 或进入单元格编辑)
+                if (e.KeyCode == Keys.Space || e.Control)
                     e.SuppressKeyPress = true;
             }
             catch (Exception ex)

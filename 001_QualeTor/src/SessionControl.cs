@@ -47,7 +47,7 @@ namespace QualeTor
         /// <summary>
         /// 自动格式化
         /// </summary>
-        private static bool m_isAutoFormat = false;
+        private static bool m_isAutoFormat = true;
         public static bool IsAutoFormat { get { return m_isAutoFormat; } set { m_isAutoFormat = value; } }
 
         /// <summary>

@@ -44,6 +44,7 @@ namespace QualeTor
             InitColumn();
 
             MenuItem oMI = new MenuItem("Formatter");
+            oMI.Checked = SessionControl.IsAutoFormat;
             oMI.Click += new EventHandler(oMI_Click);
             FiddlerApplication.UI.mnuRules.MenuItems.Add(oMI);
 

@@ -457,6 +457,8 @@ namespace DevExpress.XtraGrid.Views.Grid
         // 右键也移动焦点行; 点击可展开行的行头切换明细
         internal void GridMouseDown(MouseEventArgs e)
         {
+            if (!m_grid.Focused)
+                m_grid.Focus();
             GridControl.SetFocusedView(this);
             DataGridView.HitTestInfo hit = m_grid.HitTest(e.X, e.Y);
             if (hit.RowIndex >= 0 && hit.RowIndex < RowCount)
