@@ -20,7 +20,7 @@ namespace QualeTor
         private DevExpress.XtraEditors.SimpleButton btnOK;
         private DevExpress.XtraEditors.SimpleButton btnCancel;
 
-        protected DataRow m_Row = null;
+        private DataRow m_Row = null;
         private string[] m_Columns;
         private Dictionary<string, Control> m_Edits = new Dictionary<string, Control>();
         private int m_Top = 8;
@@ -195,10 +195,7 @@ namespace QualeTor
             if (column != "Action")
                 return base.CreateEdit(column);
             ComboBoxEdit cmbAction = new ComboBoxEdit();
-            ComboBox list = new ComboBox();
-            Config.SetItemData(list);
-            foreach (object item in list.Items)
-                cmbAction.Properties.Items.Add(item);
+            Config.SetItemData(cmbAction);
             cmbAction.SelectedIndexChanged += new EventHandler(Action_SelectedIndexChanged);
             return cmbAction;
         }
@@ -235,7 +232,7 @@ namespace QualeTor
         /// <summary>
         /// 选中的文件作为 Action; Match 为空时按 AddRule 表补全
         /// </summary>
-        internal void SetFile(string file)
+        private void SetFile(string file)
         {
             Edit("Action").Text = m_PreAction = file;
             RuleData data = DataHandle.GetAddRuleData(AddRuleType.File, file);

@@ -2,7 +2,6 @@
 // button, label, panel and the text, check, combo, spin and hyperlink editors, each built on the
 // matching WinForms control; each editor's Properties (a repository item) carries its settings.
 using System;
-using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Windows.Forms;
@@ -12,45 +11,19 @@ using DevExpress.XtraEditors.Repository;
 
 namespace DevExpress.XtraEditors.Controls
 {
-    public enum ButtonPredefines
-    {
-        Combo
-    }
-
-    public enum BorderStyles
-    {
-        Default,
-        Simple,
-        Style3D
-    }
-
+    public enum ButtonPredefines { Combo }
+    public enum BorderStyles { Default, Simple, Style3D }
     // 空值 (DBNull) 的复选框显示为未选中
-    public enum StyleIndeterminate
-    {
-        Unchecked
-    }
+    public enum StyleIndeterminate { Unchecked }
 
     public class EditorButton
     {
-        public EditorButton() : this(ButtonPredefines.Combo)
-        {
-        }
-
-        public EditorButton(ButtonPredefines kind)
+        public EditorButton(ButtonPredefines kind = ButtonPredefines.Combo)
         {
             Kind = kind;
         }
 
         public ButtonPredefines Kind { get; set; }
-    }
-
-    public class EditorButtonCollection : Collection<EditorButton>
-    {
-        public void AddRange(EditorButton[] buttons)
-        {
-            foreach (EditorButton b in buttons)
-                Add(b);
-        }
     }
 
     public class OpenLinkEventArgs : EventArgs
@@ -77,13 +50,8 @@ namespace DevExpress.XtraEditors.Repository
         private AppearanceObject m_appearance = new AppearanceObject();
         internal Action m_apply;
 
-        public RepositoryItem()
-        {
-            AutoHeight = true;
-        }
-
         public string Name { get; set; }
-        public bool AutoHeight { get; set; }
+        public bool AutoHeight { get; set; } = true;
         public BorderStyles BorderStyle { get; set; }
         public AppearanceObject Appearance { get { return m_appearance; } }
 
@@ -116,60 +84,23 @@ namespace DevExpress.XtraEditors.Repository
 
     public class RepositoryItemButtonEdit : RepositoryItemTextEdit
     {
-        private EditorButtonCollection m_buttons = new EditorButtonCollection();
-        public EditorButtonCollection Buttons { get { return m_buttons; } }
-    }
-
-    // 列表项; 变化时同步到所属的下拉框
-    public class ComboBoxItemCollection : Collection<object>
-    {
-        internal Action m_changed;
-
-        protected override void InsertItem(int index, object item)
-        {
-            base.InsertItem(index, item);
-            Changed();
-        }
-
-        protected override void RemoveItem(int index)
-        {
-            base.RemoveItem(index);
-            Changed();
-        }
-
-        protected override void ClearItems()
-        {
-            base.ClearItems();
-            Changed();
-        }
-
-        private void Changed()
-        {
-            if (m_changed != null)
-                m_changed();
-        }
-
-        public void AddRange(object[] items)
-        {
-            foreach (object o in items)
-                Add(o);
-        }
+        private ItemCollection<EditorButton> m_buttons = new ItemCollection<EditorButton>();
+        public ItemCollection<EditorButton> Buttons { get { return m_buttons; } }
     }
 
     public class RepositoryItemComboBox : RepositoryItemButtonEdit
     {
-        private ComboBoxItemCollection m_items = new ComboBoxItemCollection();
-        public ComboBoxItemCollection Items { get { return m_items; } }
+        private ItemCollection<object> m_items = new ItemCollection<object>();
+        public ItemCollection<object> Items { get { return m_items; } }
     }
 
     public class RepositoryItemSpinEdit : RepositoryItemButtonEdit
     {
-        private decimal m_increment = 1, m_min, m_max;
+        private decimal m_increment = 1, m_max;
         private bool m_isFloat = true;
 
         public decimal Increment { get { return m_increment; } set { m_increment = value; Changed(); } }
-        public decimal MinValue { get { return m_min; } set { m_min = value; Changed(); } }
-        // MinValue 与 MaxValue 都为 0 时不限范围
+        // 下限为 0; MaxValue 为 0 时不限范围
         public decimal MaxValue { get { return m_max; } set { m_max = value; Changed(); } }
         public bool IsFloatValue { get { return m_isFloat; } set { m_isFloat = value; Changed(); } }
     }
@@ -192,15 +123,6 @@ namespace DevExpress.XtraEditors.Repository
 
         public string Caption { get { return m_caption; } set { m_caption = value; Changed(); } }
         public StyleIndeterminate NullStyle { get; set; }
-    }
-
-    public class RepositoryItemCollection : Collection<RepositoryItem>
-    {
-        public void AddRange(RepositoryItem[] items)
-        {
-            foreach (RepositoryItem item in items)
-                Add(item);
-        }
     }
 
     #endregion
@@ -247,13 +169,8 @@ namespace DevExpress.XtraEditors
             }
         }
 
-        public void BeginInit()
-        {
-        }
-
-        public void EndInit()
-        {
-        }
+        public void BeginInit() { }
+        public void EndInit() { }
 
         private BorderStyles m_border = BorderStyles.Default;
     }
@@ -267,7 +184,6 @@ namespace DevExpress.XtraEditors
         private RepositoryItemTextEdit m_properties = new RepositoryItemTextEdit();
 
         public RepositoryItemTextEdit Properties { get { return m_properties; } }
-        public object EditValue { get { return Text; } set { Text = value == null ? "" : value.ToString(); } }
     }
 
     public class CheckEdit : CheckBox
@@ -280,7 +196,6 @@ namespace DevExpress.XtraEditors
         }
 
         public RepositoryItemCheckEdit Properties { get { return m_properties; } }
-        public object EditValue { get { return Checked; } set { Checked = Convert.ToBoolean(value); } }
     }
 
     public class ComboBoxEdit : ComboBox
@@ -293,7 +208,6 @@ namespace DevExpress.XtraEditors
         }
 
         public RepositoryItemComboBox Properties { get { return m_properties; } }
-        public object EditValue { get { return Text; } set { Text = value == null ? "" : value.ToString(); } }
 
         // 列表项取自 Properties.Items, 保留已输入的文字
         private void LoadItems()
@@ -328,8 +242,8 @@ namespace DevExpress.XtraEditors
 
         private void ApplyProperties()
         {
-            bool unbounded = m_properties.MinValue == 0 && m_properties.MaxValue == 0;
-            Minimum = unbounded ? -999999999 : m_properties.MinValue;
+            bool unbounded = m_properties.MaxValue == 0;
+            Minimum = unbounded ? -999999999 : 0;
             Maximum = unbounded ? 999999999 : m_properties.MaxValue;
             Increment = m_properties.Increment;
             DecimalPlaces = m_properties.IsFloatValue ? 2 : 0;

@@ -9,6 +9,7 @@ using System.ComponentModel;
 using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
+using DevExpress.Utils;
 using DevExpress.XtraEditors.Repository;
 using DevExpress.XtraGrid.Views.Base;
 using DevExpress.XtraGrid.Views.Grid;
@@ -24,8 +25,8 @@ namespace DevExpress.XtraGrid
         private GridView m_detailView;
         private object m_dataSource;
         private string m_dataMember = "";
-        private ViewCollection m_views = new ViewCollection();
-        private RepositoryItemCollection m_repository = new RepositoryItemCollection();
+        private ItemCollection<BaseView> m_views = new ItemCollection<BaseView>();
+        private ItemCollection<RepositoryItem> m_repository = new ItemCollection<RepositoryItem>();
         private GridLevelNode m_levelTree;
         private Dictionary<string, GridView> m_autoViews = new Dictionary<string, GridView>();
         private Panel m_detail = new Panel();
@@ -45,8 +46,8 @@ namespace DevExpress.XtraGrid
             m_navigator.Dock = DockStyle.Bottom;
             m_navigator.Height = 28;
             m_navigator.Visible = false;
-            AddNavButton("+", delegate { GridView v = m_mainView as GridView; if (v != null && v.OptionsBehavior.AllowAddRows != Utils.DefaultBoolean.False) v.AddNewRow(); });
-            AddNavButton("-", delegate { GridView v = m_mainView as GridView; if (v != null && v.OptionsBehavior.AllowDeleteRows != Utils.DefaultBoolean.False) v.DeleteSelectedRows(); });
+            AddNavButton("+", delegate { GridView v = m_mainView as GridView; if (v != null && v.OptionsBehavior.AllowAddRows != DefaultBoolean.False) v.AddNewRow(); });
+            AddNavButton("-", delegate { GridView v = m_mainView as GridView; if (v != null && v.OptionsBehavior.AllowDeleteRows != DefaultBoolean.False) v.DeleteSelectedRows(); });
             // 停靠顺序: 导航条在最下, 其上为明细, 主 View 填满其余部分
             Controls.Add(m_splitter);
             Controls.Add(m_detail);
@@ -96,8 +97,8 @@ namespace DevExpress.XtraGrid
             set { m_dataMember = value ?? ""; Bind(); }
         }
 
-        public ViewCollection ViewCollection { get { return m_views; } }
-        public RepositoryItemCollection RepositoryItems { get { return m_repository; } }
+        public ItemCollection<BaseView> ViewCollection { get { return m_views; } }
+        public ItemCollection<RepositoryItem> RepositoryItems { get { return m_repository; } }
         public GridLevelNode LevelTree { get { return m_levelTree; } }
 
         public bool UseEmbeddedNavigator
@@ -238,11 +239,6 @@ namespace DevExpress.XtraGrid
                 OnMouseUp(args);
         }
 
-        internal void RaiseDoubleClick(EventArgs e)
-        {
-            OnDoubleClick(e);
-        }
-
         private void AddNavButton(string text, EventHandler click)
         {
             Button b = new Button();
@@ -254,18 +250,13 @@ namespace DevExpress.XtraGrid
 
         #endregion
 
-        public void BeginInit()
-        {
-        }
-
-        public void EndInit()
-        {
-        }
+        public void BeginInit() { }
+        public void EndInit() { }
     }
 
     #endregion
 
-    #region Level tree, view collection
+    #region Level tree
 
     // 明细层次: 主表某个关系对应的 View
     public class GridLevelNode
@@ -301,16 +292,6 @@ namespace DevExpress.XtraGrid
             return node;
         }
     }
-
-    public class ViewCollection : Collection<BaseView>
-    {
-        public void AddRange(BaseView[] views)
-        {
-            foreach (BaseView v in views)
-                Add(v);
-        }
-    }
-
     #endregion
 }
 
@@ -337,12 +318,7 @@ namespace DevExpress.XtraGrid.Views.Base
         public abstract void RefreshData();
         internal abstract Control Host { get; }
 
-        public void BeginInit()
-        {
-        }
-
-        public void EndInit()
-        {
-        }
+        public void BeginInit() { }
+        public void EndInit() { }
     }
 }

@@ -3,8 +3,8 @@
 // columns added to it, edits them in place, and answers focus, selection and master-row calls.
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.Data;
+using System.Linq;
 using System.Drawing;
 using System.Windows.Forms;
 using DevExpress.Utils;
@@ -18,15 +18,8 @@ namespace DevExpress.XtraGrid.Views.Grid
 
     public class GridOptionsBehavior
     {
-        public GridOptionsBehavior()
-        {
-            AllowAddRows = AllowDeleteRows = DefaultBoolean.Default;
-            Editable = true;
-        }
-
-        public DefaultBoolean AllowAddRows { get; set; }
-        public DefaultBoolean AllowDeleteRows { get; set; }
-        public bool Editable { get; set; }
+        public DefaultBoolean AllowAddRows { get; set; } = DefaultBoolean.Default;
+        public DefaultBoolean AllowDeleteRows { get; set; } = DefaultBoolean.Default;
     }
 
     public class GridOptionsSelection
@@ -36,14 +29,9 @@ namespace DevExpress.XtraGrid.Views.Grid
 
     public class GridOptionsCustomization
     {
-        public GridOptionsCustomization()
-        {
-            AllowColumnMoving = AllowFilter = AllowGroup = true;
-        }
-
-        public bool AllowColumnMoving { get; set; }
-        public bool AllowFilter { get; set; }
-        public bool AllowGroup { get; set; }
+        public bool AllowColumnMoving { get; set; } = true;
+        public bool AllowFilter { get; set; } = true;
+        public bool AllowGroup { get; set; } = true;
     }
 
     public class GridOptionsMenu
@@ -54,21 +42,13 @@ namespace DevExpress.XtraGrid.Views.Grid
         public bool ShowGroupSortSummaryItems { get; set; }
     }
 
-    // 点击位置: 所在的 View 与行
-    public class GridHitInfo
-    {
-        public GridView View { get; internal set; }
-        public int RowHandle { get; internal set; }
-        public bool InRow { get; internal set; }
-    }
-
     #endregion
 
     public class GridView : BaseView
     {
         #region Fields
 
-        private GridColumnCollection m_columns;
+        private ItemCollection<GridColumn> m_columns = new ItemCollection<GridColumn>();
         private GridOptionsBehavior m_behavior = new GridOptionsBehavior();
         private GridOptionsSelection m_selection = new GridOptionsSelection();
         private GridOptionsCustomization m_customization = new GridOptionsCustomization();
@@ -86,12 +66,12 @@ namespace DevExpress.XtraGrid.Views.Grid
 
         public GridView()
         {
-            m_columns = new GridColumnCollection(this);
+            m_columns.m_changed = ColumnsChanged;
         }
 
         #region Properties
 
-        public GridColumnCollection Columns { get { return m_columns; } }
+        public ItemCollection<GridColumn> Columns { get { return m_columns; } }
         public GridOptionsBehavior OptionsBehavior { get { return m_behavior; } }
         public GridOptionsSelection OptionsSelection { get { return m_selection; } }
         public GridOptionsCustomization OptionsCustomization { get { return m_customization; } }
@@ -113,7 +93,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             }
         }
 
-        public int RowCount { get { return m_dv == null ? 0 : m_dv.Count; } }
+        internal int RowCount { get { return m_dv == null ? 0 : m_dv.Count; } }
 
         public int FocusedRowHandle
         {
@@ -226,6 +206,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             DataRowView r = m_dv.AddNew();
             r.EndEdit();
             FocusedRowHandle = HandleOf(r.Row);
+            FocusGrid();
         }
 
         private int HandleOf(DataRow row)
@@ -280,29 +261,6 @@ namespace DevExpress.XtraGrid.Views.Grid
         {
             GridView parent = m_parent as GridView;
             return parent == null ? -1 : parent.ExpandedHandle;
-        }
-
-        #endregion
-
-        #region Hit info
-
-        // pt: GridControl 中的坐标
-        public GridHitInfo CalcHitInfo(Point pt)
-        {
-            GridHitInfo info = new GridHitInfo();
-            info.View = this;
-            info.RowHandle = -1;
-            if (m_grid != null && m_grid.IsHandleCreated && m_grid.Visible && GridControl != null)
-            {
-                Point p = m_grid.PointToClient(GridControl.PointToScreen(pt));
-                DataGridView.HitTestInfo hit = m_grid.HitTest(p.X, p.Y);
-                if (m_grid.ClientRectangle.Contains(p) && hit.RowIndex >= 0)
-                {
-                    info.RowHandle = hit.RowIndex;
-                    info.InRow = true;
-                }
-            }
-            return info;
         }
 
         #endregion
@@ -375,7 +333,7 @@ namespace DevExpress.XtraGrid.Views.Grid
         }
 
         // Mono 的 DataView 对 AddNew 的行报两次 ItemAdded, 表格因此多出一行: 重新绑定
-        private void Resync()
+        internal void Resync()
         {
             if (m_grid.DataSource != m_dv || m_dv == null || m_grid.RowCount == m_dv.Count)
                 return;
@@ -392,14 +350,7 @@ namespace DevExpress.XtraGrid.Views.Grid
                 return;
             m_grid.DataSource = null;
             m_grid.Columns.Clear();
-            List<GridColumn> cols = new List<GridColumn>();
-            foreach (GridColumn c in m_columns)
-            {
-                if (c.Visible)
-                    cols.Add(c);
-            }
-            cols.Sort(delegate(GridColumn a, GridColumn b) { return Order(a).CompareTo(Order(b)) != 0 ? Order(a).CompareTo(Order(b)) : m_columns.IndexOf(a).CompareTo(m_columns.IndexOf(b)); });
-            m_grid.ReadOnly = !m_behavior.Editable;
+            List<GridColumn> cols = m_columns.Where(c => c.Visible).OrderBy(c => c.VisibleIndex < 0 ? int.MaxValue : c.VisibleIndex).ToList();
             m_grid.AutoGenerateColumns = cols.Count == 0;
             foreach (GridColumn c in cols)
                 m_grid.Columns.Add(MakeColumn(c));
@@ -407,11 +358,6 @@ namespace DevExpress.XtraGrid.Views.Grid
             m_grid.AllowUserToOrderColumns = m_customization.AllowColumnMoving;
             m_grid.ScrollBars = VertScrollVisibility == ScrollVisibility.Never ? ScrollBars.Horizontal : ScrollBars.Both;
             m_grid.DataSource = m_dv;
-        }
-
-        private static int Order(GridColumn c)
-        {
-            return c.VisibleIndex < 0 ? int.MaxValue : c.VisibleIndex;
         }
 
         private DataGridViewColumn MakeColumn(GridColumn c)
@@ -424,15 +370,15 @@ namespace DevExpress.XtraGrid.Views.Grid
             {
                 // 颜色列: 已命名的非系统颜色
                 DataGridViewComboBoxColumn combo = new DataGridViewComboBoxColumn();
-                List<NamedColor> colors = new List<NamedColor>();
+                List<KeyValuePair<string, Color>> colors = new List<KeyValuePair<string, Color>>();
                 foreach (KnownColor k in Enum.GetValues(typeof(KnownColor)))
                 {
                     Color color = Color.FromKnownColor(k);
                     if (!color.IsSystemColor)
-                        colors.Add(new NamedColor(color));
+                        colors.Add(new KeyValuePair<string, Color>(color.Name, color));
                 }
                 combo.DataSource = colors;
-                combo.DisplayMember = "Name";
+                combo.DisplayMember = "Key";
                 combo.ValueMember = "Value";
                 combo.ValueType = typeof(Color);
                 combo.DisplayStyle = DataGridViewComboBoxDisplayStyle.Nothing;
@@ -444,7 +390,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             col.Name = string.IsNullOrEmpty(c.Name) ? c.FieldName : c.Name;
             col.HeaderText = c.Caption ?? c.FieldName;
             col.FillWeight = c.Width > 0 ? c.Width : 75;
-            col.ReadOnly = !c.OptionsColumn.AllowEdit || !m_behavior.Editable;
+            col.ReadOnly = !c.OptionsColumn.AllowEdit;
             col.Resizable = c.OptionsColumn.AllowSize ? DataGridViewTriState.True : DataGridViewTriState.False;
             return col;
         }
@@ -535,10 +481,10 @@ namespace DevExpress.XtraGrid.Views.Grid
             m_view.GridControl.RaiseMouse(this, e, false);
         }
 
-        protected override void OnDoubleClick(EventArgs e)
+        protected override void OnHandleCreated(EventArgs e)
         {
-            base.OnDoubleClick(e);
-            m_view.GridControl.RaiseDoubleClick(e);
+            base.OnHandleCreated(e);
+            m_view.Resync();
         }
 
         protected override void OnEnter(EventArgs e)
@@ -605,17 +551,6 @@ namespace DevExpress.XtraGrid.Views.Grid
         }
     }
 
-    internal class NamedColor
-    {
-        public NamedColor(Color c)
-        {
-            Value = c;
-        }
-
-        public Color Value { get; private set; }
-        public string Name { get { return Value.Name; } }
-    }
-
     #endregion
 }
 
@@ -623,55 +558,22 @@ namespace DevExpress.XtraGrid.Columns
 {
     public class OptionsColumn
     {
-        public OptionsColumn()
-        {
-            AllowEdit = AllowFocus = AllowSize = true;
-        }
-
-        public bool AllowEdit { get; set; }
-        public bool AllowFocus { get; set; }
-        public bool AllowSize { get; set; }
+        public bool AllowEdit { get; set; } = true;
+        public bool AllowFocus { get; set; } = true;
+        public bool AllowSize { get; set; } = true;
     }
 
     public class GridColumn
     {
         private OptionsColumn m_options = new OptionsColumn();
 
-        public GridColumn()
-        {
-            VisibleIndex = -1;
-            Width = 75;
-        }
-
         public string Name { get; set; }
         public string Caption { get; set; }
         public string FieldName { get; set; }
         public bool Visible { get; set; }
-        public int VisibleIndex { get; set; }
-        public int Width { get; set; }
+        public int VisibleIndex { get; set; } = -1;
+        public int Width { get; set; } = 75;
         public RepositoryItem ColumnEdit { get; set; }
         public OptionsColumn OptionsColumn { get { return m_options; } }
-    }
-
-    public class GridColumnCollection : Collection<GridColumn>
-    {
-        private Views.Grid.GridView m_view;
-
-        internal GridColumnCollection(Views.Grid.GridView view)
-        {
-            m_view = view;
-        }
-
-        protected override void InsertItem(int index, GridColumn item)
-        {
-            base.InsertItem(index, item);
-            m_view.ColumnsChanged();
-        }
-
-        public void AddRange(GridColumn[] columns)
-        {
-            foreach (GridColumn c in columns)
-                Add(c);
-        }
     }
 }

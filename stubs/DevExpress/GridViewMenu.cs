@@ -12,7 +12,7 @@ namespace DevExpress.XtraGrid.Menu
     public class GridViewMenu
     {
         private GridView m_view;
-        private DXMenuItemCollection m_items = new DXMenuItemCollection();
+        private Utils.ItemCollection<DXMenuItem> m_items = new Utils.ItemCollection<DXMenuItem>();
         private ContextMenuStrip m_strip;
 
         public GridViewMenu(GridView view)
@@ -20,16 +20,11 @@ namespace DevExpress.XtraGrid.Menu
             m_view = view;
         }
 
-        public GridView View { get { return m_view; } }
-        public DXMenuItemCollection Items { get { return m_items; } }
+        public Utils.ItemCollection<DXMenuItem> Items { get { return m_items; } }
 
-        protected virtual void CreateItems()
-        {
-        }
+        protected virtual void CreateItems() { }
 
-        protected virtual void OnMenuItemClick(object sender, EventArgs e)
-        {
-        }
+        protected virtual void OnMenuItemClick(object sender, EventArgs e) { }
 
         // 新建的菜单项不可用, 由 CreateItems 按需启用
         protected DXMenuItem CreateMenuItem(string caption, Image image, object tag, bool beginGroup)

@@ -7,11 +7,25 @@ using System.Windows.Forms;
 
 namespace DevExpress.Utils
 {
-    public enum DefaultBoolean
+    public enum DefaultBoolean { True, False, Default }
+
+    // 各种 AddRange 的集合; 加入项时可通知所有者
+    public class ItemCollection<T> : Collection<T>
     {
-        True,
-        False,
-        Default
+        internal Action m_changed;
+
+        protected override void InsertItem(int index, T item)
+        {
+            base.InsertItem(index, item);
+            if (m_changed != null)
+                m_changed();
+        }
+
+        public void AddRange(T[] items)
+        {
+            foreach (T item in items)
+                Add(item);
+        }
     }
 
     // 外观: 字体与背景色, 只在 Options 打开时生效
@@ -62,9 +76,5 @@ namespace DevExpress.Utils.Menu
             if (Enabled && Click != null)
                 Click(this, EventArgs.Empty);
         }
-    }
-
-    public class DXMenuItemCollection : Collection<DXMenuItem>
-    {
     }
 }
