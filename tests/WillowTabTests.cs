@@ -172,6 +172,45 @@ namespace Tests
             p.Delete();
         }
 
+        // 按键如 X 送到 View 的表格: KeyDown, KeyPress, KeyUp 三条消息, 焦点在 field 单元格
+        private static DataGridView Press(GridView view, string field, Keys key, char c)
+        {
+            DataGridView grid = (DataGridView)typeof(GridView).GetField("m_grid", Hidden).GetValue(view);
+            grid.CurrentCell = grid.Rows[view.FocusedRowHandle].Cells.Cast<DataGridViewCell>().First(x => x.OwningColumn.DataPropertyName == field);
+            MethodInfo wndProc = typeof(Control).GetMethod("WndProc", Hidden);
+            foreach (int msg in new[] { 0x100, 0x102, 0x101 })
+                wndProc.Invoke(grid, new object[] { Message.Create(grid.Handle, msg, (IntPtr)(msg == 0x102 ? c : (int)key), IntPtr.Zero) });
+            return grid;
+        }
+
+        [Fact]
+        public void SpaceSwitchesEnabledOnceAndEditsNoCellInMasterAndDetail()
+        {
+            DataRow p = NewProject("space");
+            try
+            {
+                KeyControl.NeedChangedEvent = false;
+                DataRow rule = Table("ResponseRule").Rows.Add(p["Project_Id"], true, "space.example", "a.txt", "");
+                KeyControl.NeedChangedEvent = true;
+                Focus(p);
+                Assert.False(Press(Main, "Name", Keys.Space, ' ').IsCurrentCellInEditMode);
+                Assert.Equal(new object[] { false, "space" }, new[] { p["Enabled"], p["Name"] });
+                Press(Main, "Enabled", Keys.Space, ' ');
+                Assert.Equal(true, p["Enabled"]);
+                DataGridView grid = Press(Main, "Name", Keys.X, 'x');
+                Assert.True(grid.IsCurrentCellInEditMode);
+                grid.CancelEdit();
+                grid.EndEdit();
+
+                KeyControl.ShowTable(LevelRelationType.ResponseRule);
+                GridView rules = (GridView)Grid.LevelTree.Nodes[0].LevelTemplate;
+                Grid.FocusedView = rules;
+                Assert.False(Press(rules, "Match", Keys.Space, ' ').IsCurrentCellInEditMode);
+                Assert.Equal(new object[] { false, "space.example" }, new[] { rule["Enabled"], rule["Match"] });
+            }
+            finally { p.Delete(); }
+        }
+
         [Fact]
         public void ChildRowsAddCopyIntoOtherProjectDeleteAndManageHost()
         {

@@ -447,9 +447,36 @@ namespace DevExpress.XtraGrid.Views.Grid
             RowHeadersWidth = 40;
         }
 
+        private const int WM_KEYDOWN = 0x100, WM_KEYUP = 0x101, WM_CHAR = 0x102;
+        private bool m_raised;      // 本次 KeyDown 已交给 GridControl
+        private bool m_suppressed;  // 上一个 KeyDown 已被处理: 其 KeyPress 与 KeyUp 不再交给表格
+
+        // Mono 的 DataGridView 在 KeyDown 之前就按键进入单元格编辑 (KeyUp 时也会):
+        // 先把 KeyDown 交给 GridControl, 被处理 (或 SuppressKeyPress) 的键不编辑、不改单元格
+        protected override bool ProcessKeyEventArgs(ref Message m)
+        {
+            if (m.Msg == WM_KEYDOWN && m_view.GridControl != null)
+            {
+                KeyEventArgs e = new KeyEventArgs((Keys)m.WParam.ToInt32() | ModifierKeys);
+                m_view.GridControl.RaiseKeyDown(e);
+                m_suppressed = e.Handled;
+                if (e.Handled)
+                    return true;
+                m_raised = true;
+                try { return base.ProcessKeyEventArgs(ref m); }
+                finally { m_raised = false; }
+            }
+            if (m_suppressed && (m.Msg == WM_CHAR || m.Msg == WM_KEYUP))
+            {
+                m_suppressed = m.Msg != WM_KEYUP;
+                return true;
+            }
+            return base.ProcessKeyEventArgs(ref m);
+        }
+
         protected override void OnKeyDown(KeyEventArgs e)
         {
-            if (m_view.GridControl != null)
+            if (m_view.GridControl != null && !m_raised)
                 m_view.GridControl.RaiseKeyDown(e);
             if (!e.Handled && (e.KeyData != Keys.Enter || IsCurrentCellInEditMode))
                 base.OnKeyDown(e);
