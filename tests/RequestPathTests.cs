@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Text;
 using Fiddler;
 using QualeTor;
 using Xunit;
@@ -57,6 +58,19 @@ namespace Tests
                     Assert.Null(s["x-overrideCertCN"]);
                 }
                 Assert.Null(TestHost.Run("GET", "http://a.example/")["x-overrideHost"]);
+            }
+            finally { p.Delete(); }
+        }
+
+        [Fact]
+        public void RuleWithTemplateNameFromActionListAnswersWithTheTemplate()
+        {
+            DataRow p = Project(true, "ResponseRule", true, "EXACT:http://t.test/gone", "404_Plain.dat");
+            try
+            {
+                Session s = TestHost.Run("GET", "http://t.test/gone", 200, "text/plain");
+                Assert.Equal(404, s.responseCode);
+                Assert.Equal("404 Not Found: the file for this rule was not found.\n", Encoding.UTF8.GetString(s.responseBodyBytes));
             }
             finally { p.Delete(); }
         }
@@ -168,7 +182,7 @@ namespace Tests
             {
                 Session again = TestHost.Run("GET", "http://rec.example/a/b.js");
                 Assert.Equal(file, again["x-replywithfile"]);
-                Assert.Equal("var r;", System.Text.Encoding.UTF8.GetString(again.responseBodyBytes));
+                Assert.Equal("var r;", Encoding.UTF8.GetString(again.responseBodyBytes));
                 Assert.Null(TestHost.Run("GET", "http://rec.example/a/b.js?v=1")["x-replywithfile"]);
             }
             finally { p.Delete(); }
@@ -253,7 +267,7 @@ namespace Tests
                 Session s = TestHost.Run("GET", "http://folder.example/js/a/b.js?v=2#top");
                 Assert.Equal((TestHost.Folder + @"web\js\a\b.js").Replace("/", "\\"), s["x-replywithfile"]);
                 Assert.Equal(200, s.responseCode);
-                Assert.Equal("var b;", System.Text.Encoding.UTF8.GetString(s.responseBodyBytes));
+                Assert.Equal("var b;", Encoding.UTF8.GetString(s.responseBodyBytes));
             }
             finally { p.Delete(); }
         }

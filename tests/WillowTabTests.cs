@@ -120,7 +120,7 @@ namespace Tests
             DataRow p = NewProject("icon");
             try
             {
-                foreach (DataRow r in on) r["Enabled"] = false;
+                foreach (DataRow r in on) { r["Enabled"] = false; }
                 Assert.Equal(tabs.ImageList.Images.IndexOfKey("Willow_Enabled"), page.ImageIndex);
                 KeyControl.NeedChangedEvent = false;
                 Table("OverrideHost").Rows.Add(p["Project_Id"], true, "127.0.0.1", "icon.example");
@@ -130,7 +130,7 @@ namespace Tests
             {
                 KeyControl.NeedChangedEvent = true;
                 p.Delete();
-                foreach (DataRow r in on) r["Enabled"] = true;
+                foreach (DataRow r in on) { r["Enabled"] = true; }
             }
         }
 
@@ -179,7 +179,9 @@ namespace Tests
             grid.CurrentCell = grid.Rows[view.FocusedRowHandle].Cells.Cast<DataGridViewCell>().First(x => x.OwningColumn.DataPropertyName == field);
             MethodInfo wndProc = typeof(Control).GetMethod("WndProc", Hidden);
             foreach (int msg in new[] { 0x100, 0x102, 0x101 })
+            {
                 wndProc.Invoke(grid, new object[] { Message.Create(grid.Handle, msg, (IntPtr)(msg == 0x102 ? c : (int)key), IntPtr.Zero) });
+            }
             return grid;
         }
 
@@ -302,7 +304,7 @@ namespace Tests
         {
             ContextMenu menu = FiddlerApplication.UI.mnuSessionContext;
             Func<string, MenuItem> item = t => menu.MenuItems.Cast<MenuItem>().First(m => m.Text == t);
-            Action<Session[]> select = s => { foreach (ListViewItem i in FiddlerApplication.UI.lvSessions.Items) i.Selected = s.Contains(i.Tag); };
+            Action<Session[]> select = s => { foreach (ListViewItem i in FiddlerApplication.UI.lvSessions.Items) { i.Selected = s.Contains(i.Tag); } };
             string dir = Path.Combine(TestHost.Folder, "saved-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             Session ok = TestHost.Run("GET", "http://save.example/d/a.html?x", 200, "text/html", "<p>s</p>");

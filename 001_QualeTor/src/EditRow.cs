@@ -141,7 +141,9 @@ namespace QualeTor
             if (m_Edits.ContainsKey("Enabled"))
                 m_Row["Enabled"] = this.chkEnabled.Checked;
             foreach (string column in m_Columns)
+            {
                 m_Row[column] = m_Edits[column].Text;
+            }
             m_Row.EndEdit();
         }
 
@@ -194,7 +196,7 @@ namespace QualeTor
         {
             if (column != "Action")
                 return base.CreateEdit(column);
-            ComboBoxEdit cmbAction = new ComboBoxEdit();
+            ComboBox cmbAction = new ComboBox();
             Config.SetItemData(cmbAction);
             cmbAction.SelectedIndexChanged += new EventHandler(Action_SelectedIndexChanged);
             return cmbAction;
@@ -279,7 +281,9 @@ namespace QualeTor
             m_ProjectId = row["Project_Id"];    // Project 行或 Host 行都带 Project_Id
             List<string> lines = new List<string>();
             foreach (DataRow r in HostRows())
+            {
                 lines.Add(new HostData(r).ToString());
+            }
             txtHosts.Name = "Hosts";
             txtHosts.Multiline = true;
             txtHosts.AcceptsReturn = true;
@@ -293,8 +297,10 @@ namespace QualeTor
         {
             List<DataRow> rows = new List<DataRow>();
             foreach (DataRow r in DataHandle.DataDS.Tables["OverrideHost"].Rows)
+            {
                 if (r.RowState != DataRowState.Deleted && Equals(r["Project_Id"], m_ProjectId))
                     rows.Add(r);
+            }
             return rows;
         }
 
@@ -305,7 +311,9 @@ namespace QualeTor
             try
             {
                 foreach (DataRow r in HostRows())
+                {
                     r.Delete();
+                }
                 foreach (string line in txtHosts.Lines)
                 {
                     HostData host = HostData.Parse(line);

@@ -178,7 +178,6 @@ namespace QualeTor
                                 }
                                 else
                                 {
-                                    YUExceptionHandler.HandlerErr(new Exception(String.Format("文件不存在：{0}", filePath)));
                                     return String.Concat(Config.GetPath("ResponseTemplates"),
                                                 Path.DirectorySeparatorChar, @"404_Plain.dat");
                                 }

@@ -215,7 +215,9 @@ namespace DevExpress.XtraEditors
             string text = Text;
             Items.Clear();
             foreach (object o in m_properties.Items)
+            {
                 Items.Add(o);
+            }
             Text = text;
         }
     }

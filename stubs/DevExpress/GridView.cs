@@ -154,7 +154,9 @@ namespace DevExpress.XtraGrid.Views.Grid
             if (Live)
             {
                 foreach (DataGridViewRow r in m_grid.SelectedRows)
+                {
                     list.Add(r.Index);
+                }
             }
             else
             {
@@ -187,10 +189,14 @@ namespace DevExpress.XtraGrid.Views.Grid
         {
             List<DataRow> rows = new List<DataRow>();
             foreach (int h in GetSelectedRows())
+            {
                 rows.Add(GetDataRow(h));
+            }
             m_sel.Clear();
             foreach (DataRow r in rows)
+            {
                 r.Delete();
+            }
         }
 
         public override void RefreshData()
@@ -353,7 +359,9 @@ namespace DevExpress.XtraGrid.Views.Grid
             List<GridColumn> cols = m_columns.Where(c => c.Visible).OrderBy(c => c.VisibleIndex < 0 ? int.MaxValue : c.VisibleIndex).ToList();
             m_grid.AutoGenerateColumns = cols.Count == 0;
             foreach (GridColumn c in cols)
+            {
                 m_grid.Columns.Add(MakeColumn(c));
+            }
             m_grid.MultiSelect = m_selection.MultiSelect;
             m_grid.AllowUserToOrderColumns = m_customization.AllowColumnMoving;
             m_grid.ScrollBars = VertScrollVisibility == ScrollVisibility.Never ? ScrollBars.Horizontal : ScrollBars.Both;

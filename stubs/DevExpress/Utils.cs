@@ -24,7 +24,9 @@ namespace DevExpress.Utils
         public void AddRange(T[] items)
         {
             foreach (T item in items)
+            {
                 Add(item);
+            }
         }
     }
 

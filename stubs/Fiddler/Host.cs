@@ -15,6 +15,7 @@ namespace Fiddler
     internal static class Host
     {
         private static List<IFiddlerExtension> m_Extensions = new List<IFiddlerExtension>();
+        private static string m_Folder;
 
         [STAThread]
         private static void Main(string[] args)
@@ -46,6 +47,7 @@ namespace Fiddler
         // 记下安装目录（末尾带 '/'），建主窗口
         internal static void Prepare(string installFolder)
         {
+            m_Folder = installFolder;
             using (RegistryKey rk = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Fiddler2"))
             {
                 rk.SetValue("InstallPath", installFolder.TrimEnd('/') + "/");
@@ -128,7 +130,7 @@ namespace Fiddler
             string overrideHost = oSession[@"x-overrideHost"];
             if (file != null)
             {
-                if (!oSession.LoadResponseFromFile(file))
+                if (!oSession.LoadResponseFromFile(FindResponseFile(file)))
                 {
                     oSession.responseCode = 404;
                     oSession.oResponse = new ServerChunk();
@@ -152,6 +154,14 @@ namespace Fiddler
             }
             FiddlerApplication.UI.lvSessions.ShowSession(oSession);
             Print(oSession);
+        }
+
+        // x-replywithfile: 给出的文件, 否则按文件名在 ResponseTemplates, 再在 我的文档\Fiddler2\Responses 中找
+        private static string FindResponseFile(string file)
+        {
+            string[] places = { Path.GetFullPath(file), Path.Combine(m_Folder, "ResponseTemplates", file),
+                Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Fiddler2", "Responses", file) };
+            return places.FirstOrDefault(File.Exists) ?? file;
         }
 
         private static void Print(Session oSession)
