@@ -19,11 +19,11 @@ namespace Tests
 
         static ResponseCheckTests()
         {
-            // as in the host: the tools in <host folder>/scripts, that folder on PATH (taken from the
-            // build's out/Fiddler: copied under MONO_IOMAP, scripts/ and Scripts/ are one)
+            // as in the host: the tools in <host folder>/scripts (taken from the build's out/Fiddler:
+            // copied under MONO_IOMAP, scripts/ and Scripts/ are one), cmd.exe on the PATH
             TestHost.Willow.ToString();
             ImageOpt.m_path = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../out/Fiddler/"));
-            Environment.SetEnvironmentVariable("PATH", ImageOpt.m_path + "scripts:" + Environment.GetEnvironmentVariable("PATH"));
+            Environment.SetEnvironmentVariable("PATH", Path.GetFullPath(ImageOpt.m_path + "../../stubs/tools") + ":" + Environment.GetEnvironmentVariable("PATH"));
             DataHandle.SetValueByName("TempPath", TestHost.Folder + "Temp");
             UserData.InitPath();
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using Microsoft.Win32;
 using Xunit;
 
@@ -45,6 +46,8 @@ namespace Tests
                 key.Close();
             }
             Assert.True(File.Exists(fiddler + "Scripts/QualeTor.dll"), log);
+            // the image tools that ImageOpt runs; cmd.exe is the system's, not the package's
+            Assert.Equal(new[] { "PngOptimizerCL.exe", "jpegtran.exe" }, Directory.GetFiles(fiddler + "Scripts", "*.exe").Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
             Assert.True(File.Exists(willow + "schema.xml") && File.Exists(willow + "report.xml"));
             Assert.Equal(Directory.GetFiles(package + "Scripts/Willow/formatter").Length, Directory.GetFiles(willow + "formatter", "*.js").Length);
             Assert.Equal(File.ReadAllText(package + "Scripts/Willow/init/config.xml"), File.ReadAllText(willow + "config.xml"));
