@@ -456,7 +456,6 @@ namespace DevExpress.XtraGrid.Views.Grid
         }
 
         private const int WM_KEYDOWN = 0x100, WM_KEYUP = 0x101, WM_CHAR = 0x102;
-        private bool m_raised;      // 本次 KeyDown 已交给 GridControl
         private bool m_suppressed;  // 上一个 KeyDown 已被处理: 其 KeyPress 与 KeyUp 不再交给表格
 
         // Mono 的 DataGridView 在 KeyDown 之前就按键进入单元格编辑 (KeyUp 时也会):
@@ -470,9 +469,6 @@ namespace DevExpress.XtraGrid.Views.Grid
                 m_suppressed = e.Handled;
                 if (e.Handled)
                     return true;
-                m_raised = true;
-                try { return base.ProcessKeyEventArgs(ref m); }
-                finally { m_raised = false; }
             }
             if (m_suppressed && (m.Msg == WM_CHAR || m.Msg == WM_KEYUP))
             {
@@ -482,11 +478,10 @@ namespace DevExpress.XtraGrid.Views.Grid
             return base.ProcessKeyEventArgs(ref m);
         }
 
+        // 按键已在 ProcessKeyEventArgs 中交给 GridControl
         protected override void OnKeyDown(KeyEventArgs e)
         {
-            if (m_view.GridControl != null && !m_raised)
-                m_view.GridControl.RaiseKeyDown(e);
-            if (!e.Handled && (e.KeyData != Keys.Enter || IsCurrentCellInEditMode))
+            if (e.KeyData != Keys.Enter || IsCurrentCellInEditMode)
                 base.OnKeyDown(e);
         }
 
@@ -495,7 +490,8 @@ namespace DevExpress.XtraGrid.Views.Grid
         {
             if (keyData == Keys.Enter && !IsCurrentCellInEditMode)
             {
-                OnKeyDown(new KeyEventArgs(keyData));
+                if (m_view.GridControl != null)
+                    m_view.GridControl.RaiseKeyDown(new KeyEventArgs(keyData));
                 return true;
             }
             return base.ProcessDialogKey(keyData);
