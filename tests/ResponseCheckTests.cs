@@ -20,11 +20,11 @@ namespace Tests
         static ResponseCheckTests()
         {
             // as in the host: the tools in <host folder>/scripts (taken from the build's out/Fiddler:
-            // copied under MONO_IOMAP, scripts/ and Scripts/ are one), cmd.exe on the PATH
+            // copied under MONO_IOMAP, scripts/ and Scripts/ are one); a temp folder with a space, as
+            // a user folder can hold
             TestHost.Willow.ToString();
             ImageOpt.m_path = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../out/Fiddler/"));
-            Environment.SetEnvironmentVariable("PATH", Path.GetFullPath(ImageOpt.m_path + "../../stubs/tools") + ":" + Environment.GetEnvironmentVariable("PATH"));
-            DataHandle.SetValueByName("TempPath", TestHost.Folder + "Temp");
+            DataHandle.SetValueByName("TempPath", TestHost.Folder + "Temp dir");
             UserData.InitPath();
         }
 
@@ -74,6 +74,8 @@ namespace Tests
             Set("CheckBOM", true);
             TestHost.Run("GET", "http://bom.example/a.js", 200, "text/javascript", "var a;\uFEFFvar b;");
             Assert.Equal("http://bom.example/a.js(pos:6) has BOM(EF BB BF)", Balloon());
+            TestHost.Run("GET", "http://bom.example/c.js", 200, "application/javascript", "\uFEFFvar c;");
+            Assert.Equal("http://bom.example/c.js(pos:0) has BOM(EF BB BF)", Balloon());
             Set("CheckBOM", false);
             TestHost.Run("GET", "http://bom.example/b.html", 200, "text/html", "\uFEFF<p>");
             Assert.DoesNotContain("b.html", Balloon());

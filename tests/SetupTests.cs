@@ -46,7 +46,7 @@ namespace Tests
                 key.Close();
             }
             Assert.True(File.Exists(fiddler + "Scripts/QualeTor.dll"), log);
-            // the image tools that ImageOpt runs; cmd.exe is the system's, not the package's
+            // the image tools that ImageOpt runs
             Assert.Equal(new[] { "PngOptimizerCL.exe", "jpegtran.exe" }, Directory.GetFiles(fiddler + "Scripts", "*.exe").Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
             Assert.True(File.Exists(willow + "schema.xml") && File.Exists(willow + "report.xml"));
             Assert.Equal(Directory.GetFiles(package + "Scripts/Willow/formatter").Length, Directory.GetFiles(willow + "formatter", "*.js").Length);

@@ -100,7 +100,7 @@ namespace QualeTor
             {
                 case "Fiddler":
                     rk = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(sRootKey);
-                    filepath = "C:";
+                    filepath = @"C:\";
 
                     if (rk != null)
                     {
@@ -124,6 +124,8 @@ namespace QualeTor
                     }
 
                     return strMyDocs;
+                case "Data":
+                    return sFiddler + @"Scripts\Willow\";
                 case "ResponseTemplates":
                     return sFiddler + "ResponseTemplates";
                 case "Responses":

@@ -9,7 +9,9 @@ namespace QualeTor {
             : base(view) {
             this.ddType = ddType;
             Image img = (Config.GetResourceByName("Tree") as System.Drawing.Icon).ToBitmap();
+            Image full = img;
             img = new Bitmap(img,16,16);
+            full.Dispose();
             menuEditPro = CreateMenuItem(strEditPro, Config.GetResourceByName("edit") as Image, MenuActionType.EditProject.ToString(), false);
             menuDelPro = CreateMenuItem(strDeletePro, Config.GetResourceByName("delete") as Image, MenuActionType.DeleteProject.ToString(), false);
             menuAddPro = CreateMenuItem(strAddPro, Config.GetResourceByName("add") as Image, MenuActionType.AddProject.ToString(), false);

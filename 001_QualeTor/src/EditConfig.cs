@@ -70,6 +70,10 @@ namespace QualeTor
             {
                 components.Dispose();
             }
+            if (disposing && (m_ds != null))
+            {
+                m_ds.Tables["MatchShow"].ColumnChanged -= new DataColumnChangeEventHandler(ConfigEdit_ColumnChanged);
+            }
             base.Dispose(disposing);
         }
 

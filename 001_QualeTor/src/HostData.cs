@@ -81,9 +81,11 @@ namespace QualeTor {
         public static HostData Parse(string value) {
             if (!string.IsNullOrEmpty(value)) {
                 HostData hostData = new HostData();
-                // A leading # marks the entry disabled; every # is then removed, not only the
-                // first.
+                // A leading # marks the entry disabled; a later # starts a comment, which is
+                // dropped.
                 if (value.Trim().StartsWith("#")) { hostData.Enabled = false; }
+                value = value.Trim().TrimStart('#');
+                if (value.IndexOf('#') != -1) { value = value.Substring(0, value.IndexOf('#')); }
                 value = value.Replace("#", "").Replace("\t", " ").Trim();
                 Regex regex = new Regex(@"\s(?=\s)");
                 value = regex.Replace(value, "");

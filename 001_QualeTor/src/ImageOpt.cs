@@ -53,8 +53,8 @@ namespace QualeTor {
 				} else if (imgFormat.Equals(System.Drawing.Imaging.ImageFormat.Jpeg)) {
 					img.Dispose();
 					File.Copy(SavePath, PreviewPath, true);
-					cmd = string.Format(@"cd {0}\scripts{3} jpegtran  -copy none -optimize -perfect {1} {2}", m_path, SavePath, SavePath, Environment.NewLine);
-					RunCmd(cmd);
+					cmd = string.Format(@"-copy none -optimize -perfect ""{0}"" ""{1}""", SavePath, SavePath);
+					RunTool(Path.Combine(m_path, "scripts"), "jpegtran.exe", cmd);
 					Report.AddImageData(oSession.fullUrl, PreviewPath, SavePath, "", "", "jpegtran");
 				} else {
 					img.Dispose();
@@ -101,6 +101,7 @@ namespace QualeTor {
 
             string output = p.StandardOutput.ReadToEnd();
             p.WaitForExit();
+            p.Dispose();
             return output;
         }
     }

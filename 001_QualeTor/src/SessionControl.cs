@@ -16,7 +16,7 @@ namespace QualeTor
         private const string FLAG_WILLOW = "willow-flag";
         private const string FLAG_FIDDLER_HIDE = "ui-hide";
 
-        private static Dictionary<string, DateTime> m_MergeTime = new Dictionary<string, DateTime>();
+        private static System.Collections.Concurrent.ConcurrentDictionary<string, DateTime> m_MergeTime = new System.Collections.Concurrent.ConcurrentDictionary<string, DateTime>();
 
         /// <summary>
         /// BOM Configs
@@ -63,9 +63,9 @@ namespace QualeTor
         /// ==text/html:.html,.htm
         /// ==text/css:.css,
         /// ==text/javascript:.js,.json
-        /// ==application/x-javascript:.js
+        /// ==application/x-javascript,application/javascript:.js
         /// </summary>
-        private static readonly string m_TextType = "text/plain|text/html|text/css|text/javascript|application/x-javascript|application/json";
+        private static readonly string m_TextType = "text/plain|text/html|text/css|text/javascript|application/x-javascript|application/javascript|application/json";
         internal static string ChangeUrlToPath(string url)
         {
             Regex RegexUrl = new Regex("[^#?]*");
@@ -111,10 +111,10 @@ namespace QualeTor
                 string filePath = String.Empty;
                 try
                 {
-                    if (type == ".qzmin")
+                    if (String.Equals(type, ".qzmin", StringComparison.OrdinalIgnoreCase))
                     {
                         doc = JsonConvert.DeserializeXmlNode(JavaScriptTools.RemoveComment(
-                            File.ReadAllText(path, Encoding.ASCII)), 
+                            File.ReadAllText(path, Encoding.UTF8)), 
                             "WillowMerge");
                     }
                     else
@@ -328,7 +328,7 @@ namespace QualeTor
 
         internal static bool IsTheTypeResponse(Session oSession, string type)
         {
-            if ((type != null) && (type != String.Empty) && (type.IndexOf(oSession.oResponse.MIMEType) != -1))
+            if ((type != null) && (type != String.Empty) && !String.IsNullOrEmpty(oSession.oResponse.MIMEType) && (type.IndexOf(oSession.oResponse.MIMEType) != -1))
             {
                 return true;
             }
@@ -445,7 +445,7 @@ namespace QualeTor
                             ControlSessionShow(oSession, LevelRelationType.ResponseRule);
                             if (Match.EndsWith("/") && Action.EndsWith("\\"))
                             {
-                                Regex RegexUrl = new Regex(String.Format("{0}[^#?]*", Match));
+                                Regex RegexUrl = new Regex(String.Format("{0}[^#?]*", Regex.Escape(Match)));
                                 if (RegexUrl.Match(url).Success)
                                 {
                                     url = RegexUrl.Match(url).Value;

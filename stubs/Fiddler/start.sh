@@ -10,7 +10,6 @@ host="$(realpath "${2:-out/Fiddler}")"
 # ImageOpt runs the image tools from <host>/scripts, which Windows finds whatever its case: link Scripts
 [ -e "$host/scripts" ] || ln -s Scripts "$host/scripts"
 export MONO_IOMAP=all
-export PATH="$PWD/stubs/tools:$PATH"
 if [ -z "${DISPLAY:-}" ]; then
     exec xvfb-run -a mono "$host/Fiddler.exe" "$sessions"
 fi
