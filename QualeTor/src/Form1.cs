@@ -39,7 +39,7 @@ namespace QualeTor
                 catch (Exception ex) { YUExceptionHandler.HandlerErr(ex); }
             }
         }
-        #region ResoponseRule async
+        #region ResponseRule async
         static string str = Config.GetValue(ConfigKeyType.Encoder.ToString());
 
         #endregion

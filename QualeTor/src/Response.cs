@@ -2,7 +2,7 @@ using Fiddler;
 
 namespace QualeTor
 {
-    class Resopnse
+    class Response
     {
         
     }
