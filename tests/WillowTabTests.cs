@@ -121,7 +121,7 @@ namespace Tests
             try
             {
                 foreach (DataRow r in on) { r["Enabled"] = false; }
-                Assert.Equal(tabs.ImageList.Images.IndexOfKey("Willow_Enabled"), page.ImageIndex);
+                Assert.Equal(tabs.ImageList.Images.IndexOfKey("Willow_Disabled"), page.ImageIndex);
                 KeyControl.NeedChangedEvent = false;
                 Table("OverrideHost").Rows.Add(p["Project_Id"], true, "127.0.0.1", "icon.example");
                 Assert.Equal(tabs.ImageList.Images.IndexOfKey("Willow"), page.ImageIndex);

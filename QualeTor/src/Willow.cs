@@ -31,7 +31,7 @@ namespace QualeTor
             m_Page.Name = "Willow";
             FiddlerApplication.UI.tabsViews.ImageList.Images.Add("Willow", Config.GetResourceByName("Tree") as System.Drawing.Icon);
             m_IconEnabledIndex = FiddlerApplication.UI.tabsViews.ImageList.Images.Count - 1;
-            FiddlerApplication.UI.tabsViews.ImageList.Images.Add("Willow_Enabled", Config.GetResourceByName("Tree_Disabled") as System.Drawing.Icon);
+            FiddlerApplication.UI.tabsViews.ImageList.Images.Add("Willow_Disabled", Config.GetResourceByName("Tree_Disabled") as System.Drawing.Icon);
             m_IconDisabledIndex = FiddlerApplication.UI.tabsViews.ImageList.Images.Count - 1;
             m_Page.ImageIndex = m_IconDisabledIndex;
 
@@ -43,15 +43,15 @@ namespace QualeTor
             QualeTor.WillowUI.InitMenu(FiddlerApplication.UI.mnuMain.MenuItems);
             InitColumn();
 
-            MenuItem oMI = new MenuItem("Formatter");
-            oMI.Checked = SessionControl.IsAutoFormat;
-            oMI.Click += new EventHandler(oMI_Click);
-            FiddlerApplication.UI.mnuRules.MenuItems.Add(oMI);
+            MenuItem autoFormatMenu = new MenuItem("Formatter");
+            autoFormatMenu.Checked = SessionControl.IsAutoFormat;
+            autoFormatMenu.Click += new EventHandler(autoFormatMenu_Click);
+            FiddlerApplication.UI.mnuRules.MenuItems.Add(autoFormatMenu);
 
             FiddlerApplication.UI.mnuSessionContext.MenuItems.Add(0, new MenuItem("-"));
-            MenuItem oMI2 = new MenuItem("Formatter", (EventHandler)null, Shortcut.CtrlK);
-            oMI2.Click += new EventHandler(oMI2_Click);
-            FiddlerApplication.UI.mnuSessionContext.MenuItems.Add(0, oMI2);
+            MenuItem formatMenu = new MenuItem("Formatter", null, Shortcut.CtrlK);
+            formatMenu.Click += new EventHandler(formatMenu_Click);
+            FiddlerApplication.UI.mnuSessionContext.MenuItems.Add(0, formatMenu);
 
             MenuItem resume = new MenuItem("Resume Selected Sessions");
             resume.Click += new EventHandler(item_resume_Click);
@@ -61,7 +61,7 @@ namespace QualeTor
             saveMenu.Click += new EventHandler(saveMenu_Click);
             FiddlerApplication.UI.mnuSessionContext.MenuItems.Add(0, saveMenu);
 
-            MenuItem openMenu = new MenuItem("&Open this file", (EventHandler)null, Shortcut.CtrlO);
+            MenuItem openMenu = new MenuItem("&Open this file", null, Shortcut.CtrlO);
             openMenu.Click += new EventHandler(Open_Click);
             FiddlerApplication.UI.mnuSessionContext.MenuItems.Add(0, openMenu);
         }
@@ -80,13 +80,13 @@ namespace QualeTor
             }
         }
 
-        private void oMI_Click(object sender, EventArgs e)
+        private void autoFormatMenu_Click(object sender, EventArgs e)
         {
             (sender as MenuItem).Checked = !(sender as MenuItem).Checked;
             SessionControl.IsAutoFormat = (sender as MenuItem).Checked;
         }
 
-        private void oMI2_Click(object sender, EventArgs e)
+        private void formatMenu_Click(object sender, EventArgs e)
         {
             bool bDidSomething = false;
             Session[] arrSessions = FiddlerApplication.UI.GetSelectedSessions();
@@ -140,7 +140,7 @@ namespace QualeTor
                     {
                         FiddlerApplication.UI.sbpInfo.Text = String.Format("Open File: {0}", filePath);
                         ProcessStartInfo procinfo = new ProcessStartInfo(filePath);
-                        Process p = Process.Start(procinfo);
+                        Process.Start(procinfo);
                     }
                 }
                 catch (Exception eX)
@@ -212,20 +212,20 @@ namespace QualeTor
 
         private void InitColumn()
         {
-            ColumnHeader columnIndex = this.GetServerIPColumnIndex("ServerIP");
-            if (columnIndex == null)
+            ColumnHeader serverIPColumn = this.GetColumn("ServerIP");
+            if (serverIPColumn == null)
             {
                 FiddlerApplication.UI.lvSessions.AddBoundColumn("ServerIP", 0x5e, "x-hostIP");
-                columnIndex = this.GetServerIPColumnIndex("ServerIP");
-                ColumnHeader columnHeader2 = this.GetServerIPColumnIndex("Host");
-                if ((columnIndex != null) && (columnHeader2 != null))
+                serverIPColumn = this.GetColumn("ServerIP");
+                ColumnHeader hostColumn = this.GetColumn("Host");
+                if ((serverIPColumn != null) && (hostColumn != null))
                 {
-                    columnIndex.DisplayIndex = columnHeader2.DisplayIndex + 1;
+                    serverIPColumn.DisplayIndex = hostColumn.DisplayIndex + 1;
                 }
             }
         }
 
-        private ColumnHeader GetServerIPColumnIndex(string label)
+        private ColumnHeader GetColumn(string label)
         {
             ListView.ColumnHeaderCollection columns = FiddlerApplication.UI.lvSessions.Columns;
             foreach (ColumnHeader header in columns)
