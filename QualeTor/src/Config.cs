@@ -135,8 +135,8 @@ namespace QualeTor
                 case "NetPath":
                     filepath = DataHandle.GetValueByName("NetPath");
                     if (filepath != string.Empty) {
-                        bool hasLay = filepath.EndsWith("\\");
-                        if (!hasLay) {
+                        bool hasSlash = filepath.EndsWith("\\");
+                        if (!hasSlash) {
                             filepath = string.Format(@"{0}\", filepath);
                         }
                         return filepath;
@@ -179,10 +179,8 @@ namespace QualeTor
             if (bAddPrefixCaret) {
                 sbRegEx.Append("^");
             }
-            char cCurChar;
             foreach (char c in sString) {
-                cCurChar = c;
-                switch (cCurChar) {
+                switch (c) {
                     case '*':
                         sbRegEx.Append(".");
                         break;
@@ -204,7 +202,7 @@ namespace QualeTor
                     default:
                         break;
                 }
-                sbRegEx.Append(cCurChar);
+                sbRegEx.Append(c);
             }
             //加入结束位置标记“$”   
             if (bAddSuffixDollarSign) {

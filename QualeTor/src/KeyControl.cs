@@ -234,7 +234,7 @@ namespace QualeTor
         {
             GridView view = m_GridControl.FocusedView as GridView;
             int levelType = (int)type;
-            if (levelType == 3)
+            if (type == LevelRelationType.Project)
                 return;
             if (view.DetailLevel == 0)
             {
@@ -334,14 +334,14 @@ namespace QualeTor
         {
             DataSet ds = DataHandle.DataDS;
             DataTable newTable = ds.Tables[LevelRelationType.OverrideHost.ToString()];
-            DataRow newProRow = newTable.NewRow();
+            DataRow newRow = newTable.NewRow();
             GridView view = m_GridControl.FocusedView as GridView;
             int fRowHandle = view.FocusedRowHandle;
             if (fRowHandle < 0)    // 状态防御
                 return;
-            newProRow["Project_Id"] = view.GetDataRow(fRowHandle)["Project_Id"];
-            newProRow["Enabled"] = true;
-            newTable.Rows.Add(newProRow);
+            newRow["Project_Id"] = view.GetDataRow(fRowHandle)["Project_Id"];
+            newRow["Enabled"] = true;
+            newTable.Rows.Add(newRow);
             ShowTable(LevelRelationType.OverrideHost);
         }
         // 增加 ResponseRule
@@ -349,14 +349,14 @@ namespace QualeTor
         {
             DataSet ds = DataHandle.DataDS;
             DataTable newTable = ds.Tables[LevelRelationType.ResponseRule.ToString()];
-            DataRow newProRow = newTable.NewRow();
+            DataRow newRow = newTable.NewRow();
             GridView view = m_GridControl.FocusedView as GridView;
             int fRowHandle = view.FocusedRowHandle;
             if (fRowHandle < 0)    // 状态防御
                 return;
-            newProRow["Project_Id"] = view.GetDataRow(fRowHandle)["Project_Id"];
-            newProRow["Enabled"] = true;
-            newTable.Rows.Add(newProRow);
+            newRow["Project_Id"] = view.GetDataRow(fRowHandle)["Project_Id"];
+            newRow["Enabled"] = true;
+            newTable.Rows.Add(newRow);
             ShowTable(LevelRelationType.ResponseRule);
         }
         // 增加 Extension
@@ -364,14 +364,14 @@ namespace QualeTor
         {
             DataSet ds = DataHandle.DataDS;
             DataTable newTable = ds.Tables[LevelRelationType.Extension.ToString()];
-            DataRow newProRow = newTable.NewRow();
+            DataRow newRow = newTable.NewRow();
             GridView view = m_GridControl.FocusedView as GridView;
             int fRowHandle = view.FocusedRowHandle;
             if (fRowHandle < 0)    // 状态防御
                 return;
-            newProRow["Project_Id"] = view.GetDataRow(fRowHandle)["Project_Id"];
-            newProRow["Enabled"] = true;
-            newTable.Rows.Add(newProRow);
+            newRow["Project_Id"] = view.GetDataRow(fRowHandle)["Project_Id"];
+            newRow["Enabled"] = true;
+            newTable.Rows.Add(newRow);
             ShowTable(LevelRelationType.Extension);
         }
         // 复制 Project
@@ -387,10 +387,9 @@ namespace QualeTor
             if (dr == null)
                 return;
             GridView view = m_GridControl.MainView as GridView;
-            DataRow spRow = dr;
-            object dsProject_Id = spRow["dsProject_Id"];
-            int Old_Project_Id = (int)spRow["Project_Id"];
-            object Old_Project_Name = spRow["Name"];
+            object dsProject_Id = dr["dsProject_Id"];
+            int Old_Project_Id = (int)dr["Project_Id"];
+            object Old_Project_Name = dr["Name"];
             DataRowView rowV = (DataRowView)((DataView)view.DataSource).AddNew();
             int New_Project_Id = (int)rowV["Project_Id"];
             rowV["Enabled"] = false;

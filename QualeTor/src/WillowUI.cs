@@ -19,12 +19,11 @@ namespace QualeTor
         internal static MenuItem GetToolBarItem(string name)
         {
             MenuItem item = new MenuItem();
-            string str = name;
-            if (str != null)
+            if (name != null)
             {
-                if (str != "Main")
+                if (name != "Main")
                 {
-                    if (str != "Willow")
+                    if (name != "Willow")
                     {
                         return item;
                     }
