@@ -259,9 +259,9 @@ namespace QualeTor
             DataRow row = e.Row;
             if (Convert.ToBoolean(row["Enabled"]))
             {
-                int index = Convert.ToInt32(row["Project_Id"]);
-                DataRow row2 = m_ds.Tables["Project"].Select("Project_Id = " + index)[0];
-                row2["Enabled"] = true;
+                int projectId = Convert.ToInt32(row["Project_Id"]);
+                DataRow project = m_ds.Tables["Project"].Select("Project_Id = " + projectId)[0];
+                project["Enabled"] = true;
             }
 
             m_projectGrid.RefreshData();
@@ -288,7 +288,7 @@ namespace QualeTor
             m_projectGrid.RefreshData();
         }
 
-        internal static void SaveXml2()
+        internal static void SaveXmlIfLocal()
         {
             if (IsLocal)
             {
@@ -427,13 +427,13 @@ namespace QualeTor
             if (!table.Columns.Contains("Color1"))
             {
                 DataColumn col = new DataColumn();
-                col.DataType = System.Drawing.Color.Teal.GetType();
+                col.DataType = typeof(System.Drawing.Color);
                 col.Caption = "Color1";
                 col.ColumnName = "Color1";
                 table.Columns.Add(col);
 
                 col = new DataColumn();
-                col.DataType = System.Drawing.Color.Teal.GetType();
+                col.DataType = typeof(System.Drawing.Color);
                 col.Caption = "BackColor1";
                 col.ColumnName = "BackColor1";
                 table.Columns.Add(col);
@@ -456,7 +456,7 @@ namespace QualeTor
             }
         }
 
-        internal static RuleData GetAddRuleData(AddRuleType type, string sMacth)
+        internal static RuleData GetAddRuleData(AddRuleType type, string sMatch)
         {
             DataRow[] rows = null;
             DataRow row = null;
@@ -474,12 +474,12 @@ namespace QualeTor
                 for (i = 0; i < rows.Length; i++)
                 {
                     row = rows[i];
-                    if (sMacth.IndexOf(row["URL"].ToString()) == -1)
+                    if (sMatch.IndexOf(row["URL"].ToString()) == -1)
                         continue;
-                    if (row["FileType"].ToString() != "*" && !sMacth.EndsWith(string.Format(".{0}", row["FileType"])))
+                    if (row["FileType"].ToString() != "*" && !sMatch.EndsWith(string.Format(".{0}", row["FileType"])))
                         continue;
 
-                    sResult = (sMacth.Substring(sMacth.IndexOf(row["URL"].ToString()))).Replace(row["URL"].ToString(), row["Path"].ToString()).Replace("/", @"\");
+                    sResult = (sMatch.Substring(sMatch.IndexOf(row["URL"].ToString()))).Replace(row["URL"].ToString(), row["Path"].ToString()).Replace("/", @"\");
                     data.Action = sResult;
                     return data;
                 }
@@ -494,12 +494,12 @@ namespace QualeTor
                 for (i = 0; i < rows.Length; i++)
                 {
                     row = rows[i];
-                    if (!sMacth.StartsWith(row["Path"].ToString()))
+                    if (!sMatch.StartsWith(row["Path"].ToString()))
                         continue;
-                    if (row["FileType"].ToString() != "*" && !sMacth.EndsWith(string.Format(".{0}", row["FileType"])))
+                    if (row["FileType"].ToString() != "*" && !sMatch.EndsWith(string.Format(".{0}", row["FileType"])))
                         continue;
 
-                    sResult = sMacth.Replace(row["Path"].ToString(), row["URL"].ToString()).Replace(@"\", "/");
+                    sResult = sMatch.Replace(row["Path"].ToString(), row["URL"].ToString()).Replace(@"\", "/");
                     data.Match = sResult;
                     return data;
                 }

@@ -7,8 +7,8 @@ using System;
 namespace QualeTor {
     #region ExAction
     class ExAction {
-        private static char[] m_Flag_ = new char[] { '|' };
-        private static char[] m_Flag_v = new char[] { '=' };
+        private static char[] m_ActionSeparator = new char[] { '|' };
+        private static char[] m_ValueSeparator = new char[] { '=' };
 
         #region Key
         private string m_key = string.Empty;
@@ -31,7 +31,7 @@ namespace QualeTor {
             if (key != null && key.Length > 0) {
                 // The key is always the first part, but the value is taken only when there are
                 // exactly two parts, so "a=b=c" yields key "a" with an empty value.
-                string[] keys = key.Split(m_Flag_v);
+                string[] keys = key.Split(m_ValueSeparator);
                 m_key = keys[0];
                 if (keys.Length == 2) {
                     m_value = keys[1];

@@ -7,7 +7,7 @@ using System.Collections.Generic;
 namespace QualeTor {
     #region ExActionList
     class ExActionList {
-        private static char[] m_Flag_ = new char[] { '|' };
+        private static char[] m_ActionSeparator = new char[] { '|' };
 
         #region Actions
         private List<ExAction> m_Actions = new List<ExAction>();
@@ -20,7 +20,7 @@ namespace QualeTor {
         public static ExActionList Parse(string value) {
             ExActionList list = new ExActionList();
             if (!string.IsNullOrEmpty(value)) {
-                foreach (string item in value.Split(m_Flag_, StringSplitOptions.RemoveEmptyEntries)) {
+                foreach (string item in value.Split(m_ActionSeparator, StringSplitOptions.RemoveEmptyEntries)) {
                     ExAction action = new ExAction(item.Trim());
                     // 没有值（或值为0）的项不生效
                     if (action.Key != string.Empty && !action.IsEmpty()) {

@@ -22,10 +22,10 @@ namespace QualeTor
             try
             {
                 SessionControl.EnsureReady();
-                string dv = ""; string d = "var a=1; b=2";
-                string c = ".menu_t_s .bg_menu_t{background-image:url(/ac/space_v5/skin_img/151/bg_title_tops.png);} .mini_mode{background-image:url(/ac/space_v5/skin_img/151/mini_bg.jpg?090909.jpg) !important;}";
-                SessionControl.JSEngine.DoMethod((int)General.ProcessOnly.CompilerThread, "BeautifyJS", new object[] { d }, out dv);
-                SessionControl.JSEngine.DoMethod((int)General.ProcessOnly.CompilerThread, "BeautifyCSS", new object[] { c }, out dv);
+                string result = ""; string js = "var a=1; b=2";
+                string css = ".menu_t_s .bg_menu_t{background-image:url(/ac/space_v5/skin_img/151/bg_title_tops.png);} .mini_mode{background-image:url(/ac/space_v5/skin_img/151/mini_bg.jpg?090909.jpg) !important;}";
+                SessionControl.JSEngine.DoMethod((int)General.ProcessOnly.CompilerThread, "BeautifyJS", new object[] { js }, out result);
+                SessionControl.JSEngine.DoMethod((int)General.ProcessOnly.CompilerThread, "BeautifyCSS", new object[] { css }, out result);
             }
             catch
             {

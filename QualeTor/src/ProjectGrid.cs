@@ -184,7 +184,7 @@ namespace QualeTor
 
         public void SaveData()
         {
-            DataHandle.SaveXml2();
+            DataHandle.SaveXmlIfLocal();
         }
     }
 }

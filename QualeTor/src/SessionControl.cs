@@ -305,20 +305,19 @@ namespace QualeTor
         /// </summary>
         internal static void InitSessionConfig()
         {
-            string autoReset = DataHandle.GetValueByName(@"CheckBOM");
-            m_isCheckBOM = System.Convert.ToBoolean(autoReset == "" ? "false" : autoReset);
-            autoReset = DataHandle.GetValueByName(@"OptImage");
-            m_isOptImage = System.Convert.ToBoolean(autoReset == "" ? "false" : autoReset);
-            autoReset = DataHandle.GetValueByName(@"OnlyShow");
-            m_isOnlyShow = System.Convert.ToBoolean(autoReset == "" ? "false" : autoReset);
-            autoReset = DataHandle.GetValueByName(@"NetSpeed");
-            m_iNetSpeed = System.Convert.ToInt32(autoReset == "" ? "0" : autoReset);
+            string value = DataHandle.GetValueByName(@"CheckBOM");
+            m_isCheckBOM = System.Convert.ToBoolean(value == "" ? "false" : value);
+            value = DataHandle.GetValueByName(@"OptImage");
+            m_isOptImage = System.Convert.ToBoolean(value == "" ? "false" : value);
+            value = DataHandle.GetValueByName(@"OnlyShow");
+            m_isOnlyShow = System.Convert.ToBoolean(value == "" ? "false" : value);
+            value = DataHandle.GetValueByName(@"NetSpeed");
+            m_iNetSpeed = System.Convert.ToInt32(value == "" ? "0" : value);
         }
 
         internal static string GetCharset(Session oSession)
         {
-            string charSet = oSession.oResponse.headers.GetTokenValue("Content-Type", "charset");
-            return charSet;
+            return oSession.oResponse.headers.GetTokenValue("Content-Type", "charset");
         }
 
         internal static bool IsTextResponse(Session oSession)
@@ -413,10 +412,10 @@ namespace QualeTor
                         /**如果是普通规则**/
                         if (Match.Length > 6 && Match.StartsWith("REGEX:", StringComparison.OrdinalIgnoreCase))
                         {
-                            String reglue = Match.Substring(6);
+                            String pattern = Match.Substring(6);
                             try
                             {
-                                Regex RegexUrl = new Regex(reglue);
+                                Regex RegexUrl = new Regex(pattern);
                                 if (!RegexUrl.Match(url).Success)
                                 {
                                     continue;
@@ -498,10 +497,10 @@ namespace QualeTor
                     {
                         if (match.Length > 6 && match.StartsWith("REGEX:", StringComparison.OrdinalIgnoreCase))
                         {
-                            String reglue = match.Substring(6);
+                            String pattern = match.Substring(6);
                             try
                             {
-                                Regex RegexUrl = new Regex(reglue);
+                                Regex RegexUrl = new Regex(pattern);
                                 if (!RegexUrl.Match(url).Success)
                                 {
                                     continue;
@@ -598,8 +597,8 @@ namespace QualeTor
             }
         }
 
-        private static char[] m_Flag_ = new char[] { '|' };
-        private static char[] m_Flag_v = new char[] { '=' };
+        private static char[] m_ActionSeparator = new char[] { '|' };
+        private static char[] m_ValueSeparator = new char[] { '=' };
 
         public static bool EnsureReady()
         {

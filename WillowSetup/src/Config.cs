@@ -198,8 +198,8 @@ namespace WillowSetup
         /// <param name="sourceDirName">Name of the source dir.</param>
         /// <param name="destDirName">Name of the dest dir.</param>
         /// <param name="overwrite">if set to <c>true</c> [overwrite].</param>
-        /// <param name="flag">if set to <c>true</c> [recursive].</param>
-        internal static void Copy(string sourceDirName, string destDirName, bool overwrite, bool flag)
+        /// <param name="recursive">if set to <c>true</c> [recursive].</param>
+        internal static void Copy(string sourceDirName, string destDirName, bool overwrite, bool recursive)
         {
             if (sourceDirName.EndsWith(@"\") == false)
             {
@@ -213,10 +213,10 @@ namespace WillowSetup
 
             if (Directory.Exists(sourceDirName))
             {
-                DirectoryInfo Dir = new DirectoryInfo(sourceDirName);
-                string strLastDir = Dir.Attributes.ToString().Replace("Hidden", "");
+                DirectoryInfo dir = new DirectoryInfo(sourceDirName);
+                string attributesWithoutHidden = dir.Attributes.ToString().Replace("Hidden", "");
                 string extension = "";
-                if (Dir.Attributes.ToString().Length != strLastDir.Length) { }
+                if (dir.Attributes.ToString().Length != attributesWithoutHidden.Length) { }
                 else
                 {
                     if (Directory.Exists(destDirName) == false)
@@ -235,12 +235,12 @@ namespace WillowSetup
                             File.Copy(fileName, destDirName + Path.GetFileName(fileName), overwrite);
                         }
                     }
-                    if (flag)
+                    if (recursive)
                     {
                         string[] folders = Directory.GetDirectories(sourceDirName);
                         foreach (string folder in folders)
                         {
-                            Copy(folder, destDirName + folder.Substring(folder.LastIndexOf("\\") + 1), overwrite, flag);
+                            Copy(folder, destDirName + folder.Substring(folder.LastIndexOf("\\") + 1), overwrite, recursive);
                         }
                     }
                 }
