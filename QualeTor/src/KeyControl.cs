@@ -281,7 +281,6 @@ namespace QualeTor
                 for (int i = 0; i < m_CopyList.Count; i++)
                 {
                     DataRow sRow = m_CopyList[i] as DataRow;
-                    DataRow tRow = t.NewRow();
                     if (m_CopyTableName == LevelRelationType.Project.ToString())
                     {
                         CopyProject(sRow);
@@ -410,10 +409,9 @@ namespace QualeTor
             DataRow[] rows = t.Select(string.Format("Project_Id = {0}", oldId));
             for (int i = 0; i < rows.Length; i++)
             {
-                DataRow spRow = rows[i];
-                DataRow tRow = CopyDataRow(spRow);
+                DataRow tRow = CopyDataRow(rows[i]);
                 tRow["Project_Id"] = newId;
-                ds.Tables[tableName].Rows.Add(tRow);
+                t.Rows.Add(tRow);
             }
         }
         private static DataRow CopyDataRow(DataRow row)
