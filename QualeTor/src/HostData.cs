@@ -86,7 +86,7 @@ namespace QualeTor {
                 if (value.Trim().StartsWith("#")) { hostData.Enabled = false; }
                 value = value.Trim().TrimStart('#');
                 if (value.IndexOf('#') != -1) { value = value.Substring(0, value.IndexOf('#')); }
-                value = value.Replace("#", "").Replace("\t", " ").Trim();
+                value = value.Replace("\t", " ").Trim();
                 Regex regex = new Regex(@"\s(?=\s)");
                 value = regex.Replace(value, "");
                 int index = value.IndexOf(" ");
